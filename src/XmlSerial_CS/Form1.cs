@@ -108,14 +108,7 @@ namespace XmlSerial_CS {
             m_tempPathWatcher.Created += new FileSystemEventHandler(FileCreated);
             m_tempPathWatcher.Deleted += new FileSystemEventHandler(FileDeleted);
 
-            m_fxPath = System.Environment.SystemDirectory;
-            // Cuts the last folder off the system directory, e.g. C:\Windows\system32 gives
-            // C:\Windows.
-            int idx = m_fxPath.LastIndexOf(@"\");
-            m_fxPath = m_fxPath.Substring(0, idx) + @"\microsoft.net\framework\v";
-            m_fxPath += System.Environment.Version;
-            idx = m_fxPath.LastIndexOf(".");
-            m_fxPath = m_fxPath.Substring(0, idx);
+            m_fxPath = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
             m_fxPathWatcher = new FileSystemWatcher(m_fxPath, "*.exe");
             m_fxPathWatcher.IncludeSubdirectories = true;
             // Last-access updates raise Changed, which marks a tool run from the runtime folder.

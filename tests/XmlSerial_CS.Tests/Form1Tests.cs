@@ -1,0 +1,137 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace XmlSerial_CS.Tests {
+    // Drives the real Form1 under a display (Xvfb): one form at a time, buttons clicked by name.
+    public class Form1Tests {
+        private static Form1 ShowForm() {
+            Form1 form = new Form1();
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        private static Button FindButton(Form1 form, String name) {
+            return (Button)form.Controls[name];
+        }
+
+        private static ListView FindList(Form1 form) {
+            return (ListView)form.Controls["EventList"];
+        }
+
+        private static ListViewItem FindRow(Form1 form, String type, String path) {
+            foreach (ListViewItem item in FindList(form).Items) {
+                if (item.Text == type && item.SubItems[1].Text == path.ToLower())
+                    return item;
+            }
+            return null;
+        }
+
+        // Watcher events arrive on other threads: pump messages until the row shows up or time runs out.
+        private static ListViewItem WaitForRow(Form1 form, String type, String path) {
+            DateTime end = DateTime.Now.AddSeconds(10);
+            ListViewItem row = FindRow(form, type, path);
+            while (row == null && DateTime.Now < end) {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+                row = FindRow(form, type, path);
+            }
+            return row;
+        }
+
+        private static void WhileWatching(Action<Form1> action) {
+            Form1 form = ShowForm();
+            try {
+                FindButton(form, "ButtonWatch").PerformClick();
+                action(form);
+            }
+            finally {
+                FindButton(form, "ButtonWatch").PerformClick();
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void StartShowsTitleReadyStatusAndDisabledSerializeButton() {
+            Form1 form = ShowForm();
+            try {
+                Assert.Equal("XML Serialization Notifier", form.Text);
+                Assert.Equal("Ready to watch", form.Controls["AppStatus"].Text);
+                Assert.False(FindButton(form, "ButtonSerialize").Enabled);
+            }
+            finally {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void WatchButtonSwitchesWatchingOnAndOff() {
+            Form1 form = ShowForm();
+            try {
+                Button watch = FindButton(form, "ButtonWatch");
+                watch.PerformClick();
+                Assert.Equal("Cancel File Watching", watch.Text);
+                Assert.Equal("Watching on path " + Path.GetTempPath().ToLower() + "...", form.Controls["AppStatus"].Text);
+                Assert.True(FindButton(form, "ButtonSerialize").Enabled);
+
+                watch.PerformClick();
+                Assert.Equal("Enable File Watching", watch.Text);
+                Assert.Equal("Ready to watch", form.Controls["AppStatus"].Text);
+                Assert.False(FindButton(form, "ButtonSerialize").Enabled);
+            }
+            finally {
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void CreatedAndDeletedCsFilesAreListedButTxtFilesAreNot() {
+            WhileWatching(form => {
+                String name = Path.Combine(Path.GetTempPath(), "Notifier" + Guid.NewGuid().ToString("N"));
+                File.WriteAllText(name + ".txt", "");
+                File.WriteAllText(name + ".CS", "");
+                File.Delete(name + ".CS");
+                File.Delete(name + ".txt");
+
+                ListViewItem created = WaitForRow(form, "Created", name + ".CS");
+                Assert.NotNull(created);
+                Assert.Equal(Color.White, created.BackColor);
+                ListViewItem deleted = WaitForRow(form, "Deleted", name + ".CS");
+                Assert.NotNull(deleted);
+                Assert.Equal(Color.Bisque, deleted.BackColor);
+                Assert.Null(FindRow(form, "Created", name + ".txt"));
+                Assert.Null(FindRow(form, "Deleted", name + ".txt"));
+            });
+        }
+
+        [Fact]
+        public void ReadingAnExeInTheRuntimeFolderIsListedAsAccessed() {
+            WhileWatching(form => {
+                String exe = Directory.GetFiles(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "*.exe")[0];
+                File.ReadAllBytes(exe);
+
+                ListViewItem accessed = WaitForRow(form, "Accessed", exe);
+                Assert.NotNull(accessed);
+                Assert.Equal(Color.AliceBlue, accessed.BackColor);
+            });
+        }
+
+        [Fact]
+        public void ClearEmptiesTheList() {
+            Form1 form = ShowForm();
+            try {
+                FindList(form).Items.Add("Created").SubItems.Add("/tmp/a.cs");
+                FindButton(form, "ButtonClear").PerformClick();
+                Assert.Empty(FindList(form).Items);
+            }
+            finally {
+                form.Close();
+            }
+        }
+    }
+}
