@@ -33,15 +33,19 @@ namespace XmlSerial_CS.Tests {
         }
 
         // Watcher events arrive on other threads: pump messages until the row shows up or time runs out.
-        private static ListViewItem WaitForRow(Form1 form, String type, String path) {
+        private static ListViewItem WaitFor(Func<ListViewItem> find) {
             DateTime end = DateTime.Now.AddSeconds(10);
-            ListViewItem row = FindRow(form, type, path);
+            ListViewItem row = find();
             while (row == null && DateTime.Now < end) {
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(50);
-                row = FindRow(form, type, path);
+                row = find();
             }
             return row;
+        }
+
+        private static ListViewItem WaitForRow(Form1 form, String type, String path) {
+            return WaitFor(() => FindRow(form, type, path));
         }
 
         private static void WhileWatching(Action<Form1> action) {
@@ -118,6 +122,29 @@ namespace XmlSerial_CS.Tests {
                 ListViewItem accessed = WaitForRow(form, "Accessed", exe);
                 Assert.NotNull(accessed);
                 Assert.Equal(Color.AliceBlue, accessed.BackColor);
+            });
+        }
+
+        // The runtime caches the serializer per type, so only the first build in a process writes files.
+        [Fact]
+        public void CallXmlSerializerListsItsTemporaryCsAndDllFiles() {
+            WhileWatching(form => {
+                FindButton(form, "ButtonSerialize").PerformClick();
+
+                String temp = Path.GetTempPath().ToLower();
+                ListViewItem source = WaitFor(() => {
+                    foreach (ListViewItem item in FindList(form).Items) {
+                        String path = item.SubItems[1].Text;
+                        if (item.Text == "Created" && path.StartsWith(temp) && path.EndsWith(".0.cs"))
+                            return item;
+                    }
+                    return null;
+                });
+                Assert.NotNull(source);
+                String name = source.SubItems[1].Text.Substring(0, source.SubItems[1].Text.Length - ".0.cs".Length);
+                Assert.NotNull(WaitForRow(form, "Created", name + ".dll"));
+                Assert.NotNull(WaitForRow(form, "Deleted", name + ".0.cs"));
+                Assert.NotNull(WaitForRow(form, "Deleted", name + ".dll"));
             });
         }
 
