@@ -24,12 +24,19 @@ namespace XmlSerial_CS.Tests {
             return (ListView)form.Controls["EventList"];
         }
 
-        private static ListViewItem FindRow(Form1 form, String type, String path) {
-            foreach (ListViewItem item in FindList(form).Items) {
-                if (item.Text == type && item.SubItems[1].Text == path.ToLower())
+        // Indexed, and a row counts once its file name is in: the watchers add rows from other threads.
+        private static ListViewItem FindRow(Form1 form, String type, Func<String, Boolean> matches) {
+            ListView list = FindList(form);
+            for (Int32 i = 0; i < list.Items.Count; i++) {
+                ListViewItem item = list.Items[i];
+                if (item.Text == type && item.SubItems.Count > 1 && matches(item.SubItems[1].Text))
                     return item;
             }
             return null;
+        }
+
+        private static ListViewItem FindRow(Form1 form, String type, String path) {
+            return FindRow(form, type, p => p == path.ToLower());
         }
 
         // Watcher events arrive on other threads: pump messages until the row shows up or time runs out.
@@ -132,14 +139,7 @@ namespace XmlSerial_CS.Tests {
                 FindButton(form, "ButtonSerialize").PerformClick();
 
                 String temp = Path.GetTempPath().ToLower();
-                ListViewItem source = WaitFor(() => {
-                    foreach (ListViewItem item in FindList(form).Items) {
-                        String path = item.SubItems[1].Text;
-                        if (item.Text == "Created" && path.StartsWith(temp) && path.EndsWith(".0.cs"))
-                            return item;
-                    }
-                    return null;
-                });
+                ListViewItem source = WaitFor(() => FindRow(form, "Created", p => p.StartsWith(temp) && p.EndsWith(".0.cs")));
                 Assert.NotNull(source);
                 String name = source.SubItems[1].Text.Substring(0, source.SubItems[1].Text.Length - ".0.cs".Length);
                 Assert.NotNull(WaitForRow(form, "Created", name + ".dll"));
