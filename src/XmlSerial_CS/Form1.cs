@@ -105,6 +105,8 @@ namespace XmlSerial_CS {
             // Only name changes raise events, so creations and deletions are reported but content
             // writes are not.
             m_tempPathWatcher.NotifyFilter = NotifyFilters.FileName;
+            // Events are raised on the form's thread, which owns EventList.
+            m_tempPathWatcher.SynchronizingObject = this;
             m_tempPathWatcher.Created += new FileSystemEventHandler(FileCreated);
             m_tempPathWatcher.Deleted += new FileSystemEventHandler(FileDeleted);
 
@@ -113,6 +115,7 @@ namespace XmlSerial_CS {
             m_fxPathWatcher.IncludeSubdirectories = true;
             // Last-access updates raise Changed, which marks a tool run from the runtime folder.
             m_fxPathWatcher.NotifyFilter = NotifyFilters.LastAccess;
+            m_fxPathWatcher.SynchronizingObject = this;
             m_fxPathWatcher.Changed += new FileSystemEventHandler(FileChanged);
         }
 

@@ -24,12 +24,9 @@ namespace XmlSerial_CS.Tests {
             return (ListView)form.Controls["EventList"];
         }
 
-        // Indexed, and a row counts once its file name is in: the watchers add rows from other threads.
         private static ListViewItem FindRow(Form1 form, String type, Func<String, Boolean> matches) {
-            ListView list = FindList(form);
-            for (Int32 i = 0; i < list.Items.Count; i++) {
-                ListViewItem item = list.Items[i];
-                if (item.Text == type && item.SubItems.Count > 1 && matches(item.SubItems[1].Text))
+            foreach (ListViewItem item in FindList(form).Items) {
+                if (item.Text == type && matches(item.SubItems[1].Text))
                     return item;
             }
             return null;
@@ -39,7 +36,7 @@ namespace XmlSerial_CS.Tests {
             return FindRow(form, type, p => p == path.ToLower());
         }
 
-        // Watcher events arrive on other threads: pump messages until the row shows up or time runs out.
+        // Watcher events reach the form as messages: pump them until the row shows up or time runs out.
         private static ListViewItem WaitFor(Func<ListViewItem> find) {
             DateTime end = DateTime.Now.AddSeconds(10);
             ListViewItem row = find();
@@ -108,6 +105,9 @@ namespace XmlSerial_CS.Tests {
                 File.WriteAllText(name + ".CS", "");
                 File.Delete(name + ".CS");
                 File.Delete(name + ".txt");
+                // Rows are added on the form's own thread as it pumps messages, never by the watcher's.
+                System.Threading.Thread.Sleep(500);
+                Assert.Null(FindRow(form, "Created", name + ".CS"));
 
                 ListViewItem created = WaitForRow(form, "Created", name + ".CS");
                 Assert.NotNull(created);
