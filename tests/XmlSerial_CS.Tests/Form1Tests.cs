@@ -9,11 +9,16 @@ using Xunit;
 namespace XmlSerial_CS.Tests {
     // Drives the real Form1 under a display (Xvfb): one form at a time, buttons clicked by name.
     public class Form1Tests {
-        private static Form1 ShowForm() {
+        private static void WithForm(Action<Form1> action) {
             Form1 form = new Form1();
             form.Show();
             Application.DoEvents();
-            return form;
+            try {
+                action(form);
+            }
+            finally {
+                form.Close();
+            }
         }
 
         private static Button FindButton(Form1 form, String name) {
@@ -53,34 +58,29 @@ namespace XmlSerial_CS.Tests {
         }
 
         private static void WhileWatching(Action<Form1> action) {
-            Form1 form = ShowForm();
-            try {
+            WithForm(form => {
                 FindButton(form, "ButtonWatch").PerformClick();
-                action(form);
-            }
-            finally {
-                FindButton(form, "ButtonWatch").PerformClick();
-                form.Close();
-            }
+                try {
+                    action(form);
+                }
+                finally {
+                    FindButton(form, "ButtonWatch").PerformClick();
+                }
+            });
         }
 
         [Fact]
         public void StartShowsTitleReadyStatusAndDisabledSerializeButton() {
-            Form1 form = ShowForm();
-            try {
+            WithForm(form => {
                 Assert.Equal("XML Serialization Notifier", form.Text);
                 Assert.Equal("Ready to watch", form.Controls["AppStatus"].Text);
                 Assert.False(FindButton(form, "ButtonSerialize").Enabled);
-            }
-            finally {
-                form.Close();
-            }
+            });
         }
 
         [Fact]
         public void WatchButtonSwitchesWatchingOnAndOff() {
-            Form1 form = ShowForm();
-            try {
+            WithForm(form => {
                 Button watch = FindButton(form, "ButtonWatch");
                 watch.PerformClick();
                 Assert.Equal("Cancel File Watching", watch.Text);
@@ -91,10 +91,7 @@ namespace XmlSerial_CS.Tests {
                 Assert.Equal("Enable File Watching", watch.Text);
                 Assert.Equal("Ready to watch", form.Controls["AppStatus"].Text);
                 Assert.False(FindButton(form, "ButtonSerialize").Enabled);
-            }
-            finally {
-                form.Close();
-            }
+            });
         }
 
         [Fact]
@@ -150,15 +147,11 @@ namespace XmlSerial_CS.Tests {
 
         [Fact]
         public void ClearEmptiesTheList() {
-            Form1 form = ShowForm();
-            try {
+            WithForm(form => {
                 FindList(form).Items.Add("Created").SubItems.Add("/tmp/a.cs");
                 FindButton(form, "ButtonClear").PerformClick();
                 Assert.Empty(FindList(form).Items);
-            }
-            finally {
-                form.Close();
-            }
+            });
         }
     }
 }
