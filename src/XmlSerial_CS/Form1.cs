@@ -52,9 +52,9 @@ namespace XmlSerial_CS {
             this.ButtonWatch.Text = "Enable File  Watching";
             this.ButtonWatch.Click += new System.EventHandler(this.ButtonWatch_Click);
             // EventList
-            this.EventList.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right));
+            this.EventList.Anchor = (System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right);
             this.EventList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { this.ColType, this.ColFile });
-            this.EventList.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.EventList.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.EventList.FullRowSelect = true;
             this.EventList.GridLines = true;
             this.EventList.HeaderStyle = System.Windows.Forms.ColumnHeaderStyle.Nonclickable;
