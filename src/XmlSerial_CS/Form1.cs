@@ -122,13 +122,13 @@ namespace XmlSerial_CS {
         private void FileCreated(object sender, FileSystemEventArgs e) {
             // Lowercased first so .CS and .DLL also match.
             String ext = Path.GetExtension(e.FullPath.ToLower());
-            if ((ext == ".cs") | (ext == ".dll"))
+            if (ext == ".cs" || ext == ".dll")
                 TraceEvent(e, Color.White);
         }
 
         private void FileDeleted(object sender, FileSystemEventArgs e) {
             String ext = Path.GetExtension(e.FullPath.ToLower());
-            if ((ext == ".cs") | (ext == ".dll"))
+            if (ext == ".cs" || ext == ".dll")
                 TraceEvent(e, Color.Bisque);
         }
 
