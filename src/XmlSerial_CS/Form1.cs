@@ -171,7 +171,7 @@ namespace XmlSerial_CS {
             emp.LastName = "Sample";
 
             // Constructing the serializer is the step whose temporary files the watchers report.
-            XmlSerializer xs = new XmlSerializer(typeof(Employee));
+            new XmlSerializer(typeof(Employee));
         }
 
         private void ButtonClear_Click(object sender, EventArgs e) {
